@@ -172,6 +172,7 @@ namespace QFInit
         WshShell wshShell = new WshShellClass();
         IWshShortcut shortcut = (IWshShortcut)wshShell.CreateShortcut(shortcutAsLnk);
         shortcut.TargetPath = target;
+        shortcut.Description = description;
         shortcut.Save();
       }
       catch (System.Exception)
