@@ -45,10 +45,6 @@ namespace QFInit
         csp.Flags = CspProviderFlags.UseMachineKeyStore | CspProviderFlags.UseExistingKey;
         csp.KeyContainerName = containername;
 
-        KeyContainerPermissionAccessEntry kc = new KeyContainerPermissionAccessEntry (csp, KeyContainerPermissionFlags.AllFlags);
-        KeyContainerPermission perm = new KeyContainerPermission (System.Security.Permissions.PermissionState.Unrestricted);
-        perm.AccessEntries.Add (kc);
-
         RSACryptoServiceProvider rsa = new RSACryptoServiceProvider (csp);
         // Deleting a machine-store key needs PersistKeyInCsp false before Clear; with it true,
         // Clear only releases the handle and the container stays.
