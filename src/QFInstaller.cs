@@ -58,8 +58,10 @@ namespace QFInit
       {
         // OpenSubKey returns null when the key is missing; the resulting exception is swallowed
         // like any other failure here.
-        RegistryKey root = Registry.LocalMachine.OpenSubKey (qfsoftwarekey, true);
-        root.DeleteSubKeyTree("QuizForce");
+        using (RegistryKey root = Registry.LocalMachine.OpenSubKey (qfsoftwarekey, true))
+        {
+          root.DeleteSubKeyTree("QuizForce");
+        }
       }
       catch (System.Exception) {}
     }
