@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Configuration.Install;
 using Microsoft.Win32;
 using System.Security.Cryptography;
-using System.Security.Permissions;
 using System.IO;
 
 using IWshRuntimeLibrary;
